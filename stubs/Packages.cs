@@ -1,4 +1,4 @@
-// Stand-in for the packages the scripts call: Unity UI (Image, Slider), TextMeshPro (TMP_Text),
+// Stand-in for the packages the scripts call: Unity UI (Image and Slider, both clamped to 0..1), TextMeshPro (TMP_Text),
 // Cinemachine (CinemachineVirtualCamera's lens), the Input System (keyboard, mouse, actions bound
 // to a key) and the Starter Assets third-person controller. The start presses the keys.
 using UnityEngine;
@@ -14,7 +14,8 @@ namespace UnityEngine.UI
 
     public class Slider : Component
     {
-        public float value;
+        float current;
+        public float value { get => current; set => current = Mathf.Clamp01(value); }
     }
 }
 
