@@ -62,13 +62,13 @@ public static class Game
         cam.gameObject.AddComponent<Camera>();
 
         // The dragon flies around its root, far enough ahead that one look keeps it in the beam.
-        var dragon = Add<DragonFlightController>("Dragon", new Vector3(0, 0, 40));
+        var dragon = Add<DragonFlightController>("Dragon", new Vector3(0, 10, 40));
         dragon.head = Part("Head", dragon.transform, new Vector3(0, 10, 40));
         dragon.bodySegments = new[] { "Segment1", "Segment2", "Segment3", "Tail" }
             .Select((n, i) => Part(n, dragon.transform, new Vector3(0, 10, 38 - 2 * i))).ToList();
         dragon.segmentsToDefeatCount = 3;
         dragon.yLow = 6; dragon.yMed = 10; dragon.yHigh = 14;
-        dragon.speed = 6; dragon.forwardDistance = 10; dragon.lateralWander = 6; dragon.maxRadius = 10;
+        dragon.speed = 6; dragon.forwardDistance = 10; dragon.lateralWander = 6; dragon.maxRadius = 15;
         dragon.awayPoint = new GameObject("AwayPoint").transform;
         dragon.awayPoint.position = new Vector3(0, 60, 300);
         dragon.warning = new GameObject("Warning");
@@ -108,14 +108,14 @@ public static class Game
         var dragonCollider = catcher.gameObject.AddComponent<Collider>();
         dragonCollider.radius = 2;
         var ball = Engine.Prefab(new GameObject("SnowBall") { tag = "SnowBall" });
-        ball.AddComponent<Rigidbody>();
+        ball.AddComponent<Rigidbody>().useGravity = false;
         ball.AddComponent<Collider>();
         var chaos = ball.AddComponent<ChaosBall>();
         chaos.speed = 1;
         Set(chaos, "minStartSpeed", 0.5f);
         Set(chaos, "maxStartSpeed", 1f);
         catcher.snowBallPrefab = ball;
-        catcher.spawnCount = 8;
+        catcher.spawnCount = 12;
         catcher.spawnRadius = 3;
         catcher.requiredToUnlock = 3;
         catcher.playerTransform = player.transform;
@@ -187,7 +187,7 @@ public static class Game
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
-    static T Find<T>() => Engine.objects.Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+    public static T Find<T>() => Engine.objects.Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
 
     public static void Command(string line)
     {
