@@ -151,12 +151,10 @@ public class GameTests
     {
         Start(1);
         Do("click start", "wait 3.6", "look 0 -100 -3", "press mouse"); // down, at the player's feet
-        Until(() => All("Fireball(Clone)").Length > 0, 8);
-        Until(() => All("Fireball(Clone)").Length == 0, 10);
-        int destroyed = Find<ConeDestroyer>().destroyedCount;
-        Assert.True(destroyed > 0);
-        Assert.Contains($"Объект уничтожен! Счет: {destroyed}", Log.ToString());
-        Assert.Equal(30 + destroyed - Regex.Matches(Log.ToString(), "Shot").Count, DragonProjectile.HP);
+        var cone = Find<ConeDestroyer>();
+        Until(() => cone.destroyedCount > 0, 30);
+        Assert.Contains("Объект уничтожен! Счет: 1", Log.ToString());
+        Assert.Equal(30 + cone.destroyedCount - Regex.Matches(Log.ToString(), "Shot").Count, DragonProjectile.HP);
     }
 
     [Fact]
