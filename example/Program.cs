@@ -108,6 +108,8 @@ public static class Game
         var dragonCollider = catcher.gameObject.AddComponent<Collider>();
         dragonCollider.radius = 2;
         var ball = Engine.Prefab(new GameObject("SnowBall") { tag = "SnowBall" });
+        // Off already in the prefab: a ball spawned touching the catcher and moved by gravity
+        // before its Start would count as a hit.
         ball.AddComponent<Rigidbody>().useGravity = false;
         ball.AddComponent<Collider>();
         var chaos = ball.AddComponent<ChaosBall>();

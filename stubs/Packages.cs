@@ -1,6 +1,7 @@
-// Stand-in for the packages the scripts call: Unity UI (Image and Slider, both clamped to 0..1), TextMeshPro (TMP_Text),
-// Cinemachine (CinemachineVirtualCamera's lens), the Input System (keyboard, mouse, actions bound
-// to a key) and the Starter Assets third-person controller. The start presses the keys.
+// Stand-in for the packages the scripts call: Unity UI (Image and Slider, both clamped to 0..1),
+// TextMeshPro (TMP_Text), Cinemachine (CinemachineVirtualCamera's lens), the Input System
+// (keyboard, mouse, actions bound to a key) and the Starter Assets third-person controller. The
+// start presses the keys.
 using UnityEngine;
 using UnityEngine.InputSystem;
 
