@@ -170,7 +170,8 @@ public class ConeDestroyer : MonoBehaviour
                         // for good.
                         hasWon = true;
                         Debug.Log("Win! Дракон побежден и улетает.");
-                        visualCone.SetActive(false);
+                        if (visualCone != null)
+                            visualCone.SetActive(false);
                         tpc.isAiming = false;
                         animatorP.SetLayerWeight(1, 0f);
                         if (MinigameManager.Instance != null)

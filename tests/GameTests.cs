@@ -118,6 +118,7 @@ public class GameTests
         var dragon = Find<DragonFlightController>();
         Assert.Equal(0.7f, Get("Player").GetComponent<Animator>().GetLayerWeight(1), 3);
         Assert.True(Get("BeamCone").activeSelf && Get("Player").GetComponent<ThirdPersonController>().isAiming);
+        Find<ConeDestroyer>().visualCone = null; // optional: the win goes on without it
         DragonProjectile.HP = 10;
         Transform first = dragon.CurrentTarget;
         Until(() => dragon.CurrentTarget != first, 3);
@@ -135,7 +136,7 @@ public class GameTests
         Assert.Equal("Уязвимое место - голова", Hint);
         Until(() => Log.ToString().Contains("Win!"), 20);
         Assert.Contains("Объект уничтожен! Счет: 1", Log.ToString());
-        Assert.False(Find<ConeDestroyer>().enabled);
+        Assert.False(Find<ConeDestroyer>().enabled || Get("Player").GetComponent<ThirdPersonController>().isAiming);
         Assert.True(Get("Sword").activeSelf);
         Assert.Equal("Унаследуйте оружие прошлого (кнопка E рядом с объектом)", Hint);
 
