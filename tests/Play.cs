@@ -78,7 +78,7 @@ static class Play
     // to the catcher, looks at it and throws it. Stops after n hits, or after ten tries.
     public static void Catch(int n)
     {
-        var catcher = Game.Find<SnowBallCatcher>();
+        var catcher = Find<SnowBallCatcher>();
         Vector3 back = new Vector3(0, 0, 3);
         for (int i = 0; i < 10 && catcher.destroyedCount < n; i++)
         {
