@@ -11,6 +11,6 @@ public class HP_controller : MonoBehaviour
     void Update()
     {
         // HP is shown against a full value of 30, so 15 HP fills half the bar.
-        slider.value=(float)DragonProjectile.HP/30f;
+        slider.value=DragonProjectile.HP/30f;
     }
 }
