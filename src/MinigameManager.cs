@@ -79,16 +79,9 @@ public class MinigameManager : MonoBehaviour
             
             if (dist <= interactionDistance)
             {
-                bool interactPressed = false;
-                
                 // Keyboard.current is assumed present here although it is checked above for
                 // Escape.
                 if (Keyboard.current.eKey.wasPressedThisFrame)
-                {
-                    interactPressed = true;
-                }
-                
-                if (interactPressed)
                 {
                     isWaitingForInteraction = false;
                     interactableObject.SetActive(false);

@@ -159,13 +159,7 @@ public class SnowBallCatcher : MonoBehaviour
         float dist = Vector3.Distance(transform.position, playerTransform.position);
         if (dist <= interactionRadius)
         {
-            bool isEPressed = false;
             if (Keyboard.current != null && Keyboard.current.eKey.wasPressedThisFrame)
-            {
-                isEPressed = true;
-            }
-
-            if (isEPressed)
             {
                 StartMinigame();
             }

@@ -159,8 +159,7 @@ public class SnowBallPicker : MonoBehaviour
             heldBallScript.speed *= 3;
             // speed has just tripled, so 10 becomes 30. ChaosBall then eases it back to
             // speedNormal, and SnowBallCatcher counts a hit only while it is still above that.
-            float currentSpeed = heldBallScript.speed;
-            heldBallRigidbody.linearVelocity = throwDir * currentSpeed;
+            heldBallRigidbody.linearVelocity = throwDir * heldBallScript.speed;
         }
 
         // With heldBall cleared, the next click picks up instead of throwing.
