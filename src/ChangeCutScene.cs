@@ -20,7 +20,7 @@ public class ChangeCutScene : MonoBehaviour
         if (spaceAction != null && spaceAction.action != null)
         {
             spaceAction.action.Enable();
-            StartCoroutine(DestoyCoroutine());
+            StartCoroutine(HidePromptCoroutine());
         }
         
     }
@@ -53,12 +53,12 @@ public class ChangeCutScene : MonoBehaviour
                 hold = false;
                 // Restarted on each release so the prompt hides only if the bar has drained to
                 // near empty three seconds later.
-                StartCoroutine(DestoyCoroutine());   
+                StartCoroutine(HidePromptCoroutine());   
             }
         }
     }
 
-    IEnumerator DestoyCoroutine()
+    IEnumerator HidePromptCoroutine()
     {
         Debug.Log("inCoroutine");
         yield return new WaitForSeconds(3);

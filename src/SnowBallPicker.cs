@@ -53,13 +53,13 @@ public class SnowBallPicker : MonoBehaviour
 
     void Update()
     {
-        bool isMouseRight = false;
+        bool isLeftClickPressed = false;
         if (Mouse.current != null)
         {
             // Reads the press edge, so holding the button does not repeat the action.
-            isMouseRight = Mouse.current.leftButton.wasPressedThisFrame;
+            isLeftClickPressed = Mouse.current.leftButton.wasPressedThisFrame;
         }
-        if (isMouseRight == true)
+        if (isLeftClickPressed == true)
         {
             // The trigger fires on every click, even when no ball is in reach.
             animatorP.SetTrigger("Stab");
