@@ -79,7 +79,7 @@ public static class Game
         splash.AddComponent<ParticleSystem>();
         var fireball = Engine.Prefab(new GameObject("Fireball") { tag = "destroyable" });
         fireball.AddComponent<Collider>().radius = 0.3f;
-        fireball.AddComponent<DragonProjectile>().VFXSplaash = splash;
+        fireball.AddComponent<DragonProjectile>().VFXSplash = splash;
         dragon.projectilePrefab = fireball;
 
         var cone = player.gameObject.AddComponent<ConeDestroyer>();
@@ -137,8 +137,8 @@ public static class Game
         var manager = Add<MinigameManager>("MinigameManager");
         manager.dragonMinigameRoot = dragon.gameObject;
         manager.snowballMinigameRoot = catcher.gameObject;
-        manager.sosalMiniGameTool = cone;
-        manager.ebalMiniGameTool = picker;
+        manager.dragonMiniGameTool = cone;
+        manager.snowballMiniGameTool = picker;
         manager.interactableObject = sword.gameObject;
         manager.playerTransform = player.transform;
         manager.visualInteract = prompt.gameObject;

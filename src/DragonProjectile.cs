@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Serialization;
 
 /// <summary>
 /// Projectile that bursts outward from the tail, flies to a random point near the player, then
@@ -24,7 +25,7 @@ public class DragonProjectile : MonoBehaviour
     private float initialSpreadDuration;
     private float elapsedSpreadTime;
     private float switchDistance = 0.5f; 
-    public GameObject VFXSplaash;
+    [FormerlySerializedAs("VFXSplaash")] public GameObject VFXSplash;
 
     public void Initialize(Transform target, float spreadRadius, float spreadDuration, float projectileSpeed, float playerOffsetRadius)
     {
@@ -111,7 +112,7 @@ public class DragonProjectile : MonoBehaviour
     void OnHit()
     {
         Debug.Log("Shot");
-        Instantiate(VFXSplaash, transform.position, Quaternion.identity);
+        Instantiate(VFXSplash, transform.position, Quaternion.identity);
         HP -= 1;
         Debug.Log($"HP: {HP}");
         Destroy(gameObject);

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
+using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 /// <summary>
@@ -17,8 +18,8 @@ public class MinigameManager : MonoBehaviour
     public GameObject dragonMinigameRoot;
     [Tooltip("Объект, на котором висит SnowBallCatcher")]
     public GameObject snowballMinigameRoot;
-    public ConeDestroyer sosalMiniGameTool;
-    public SnowBallPicker ebalMiniGameTool;
+    [FormerlySerializedAs("sosalMiniGameTool")] public ConeDestroyer dragonMiniGameTool;
+    [FormerlySerializedAs("ebalMiniGameTool")] public SnowBallPicker snowballMiniGameTool;
     
     [Header("Интерактивный объект (Предмет)")]
     [Tooltip("Объект, который появится после вмешательства дракона")]
@@ -134,13 +135,13 @@ public class MinigameManager : MonoBehaviour
         Debug.Log("Катсцена кончена: Дракон активен!");
         
         if (dragonMinigameRoot != null) dragonMinigameRoot.SetActive(true);
-        if (sosalMiniGameTool != null) sosalMiniGameTool.enabled = true;
+        if (dragonMiniGameTool != null) dragonMiniGameTool.enabled = true;
     }
 
     public void OnDragonDefeated()
     {
         Debug.Log("Миссия лучевая сестра закончена: Дракон уничтожен!");
-        if (sosalMiniGameTool != null) sosalMiniGameTool.enabled = false;
+        if (dragonMiniGameTool != null) dragonMiniGameTool.enabled = false;
 
         if (interactableObject != null)
         {
@@ -157,7 +158,7 @@ public class MinigameManager : MonoBehaviour
     {
         // The catching tool is enabled at once, but the snowballs appear only after the transition
         // wait.
-        if (ebalMiniGameTool != null) ebalMiniGameTool.enabled = true;
+        if (snowballMiniGameTool != null) snowballMiniGameTool.enabled = true;
         hints.text = "Отправляйте шары обратно в дракона (ЛКМ для захвата)";
         Debug.Log("Синхронизация анимации снежков...");
         yield return new WaitForSeconds(transitionCutsceneDuration);

@@ -177,4 +177,7 @@ namespace UnityEngine
     public class RequireComponent : Attribute { public RequireComponent(params Type[] types) { } }
 }
 
-namespace UnityEngine.Serialization { }
+namespace UnityEngine.Serialization
+{
+    public class FormerlySerializedAsAttribute : System.Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
+}
