@@ -74,8 +74,9 @@ static class Play
         Do("move 0 0");
     }
 
-    // Walks up behind the nearest ball within reach of the ground, looks at it and clicks; when that picks a ball, walks up
-    // to the catcher, looks at it and throws it. Stops after n hits, or after ten tries.
+    // Walks up behind the nearest ball within reach of the ground, looks at it and clicks; when that
+    // picks a ball, walks up to the catcher, looks at it and throws it. Stops after n hits, or after
+    // ten tries.
     public static void Catch(int n)
     {
         var catcher = Find<SnowBallCatcher>();
